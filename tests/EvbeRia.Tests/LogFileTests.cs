@@ -22,8 +22,6 @@ namespace MELTAZA.Vienna.MelriRex.Common.Tests
 		public LogFileTests()
 		{
 			SetLogControl(LogVersion);
-			StdLogFile.LogFile.Close();
-			File.Delete(StdLogPath);
 		}
 
 		public void Dispose()
