@@ -164,7 +164,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 			Log(text,b);
 		}
 
-		public void Close()
+		public virtual void Close()
 		{
 			lock(this)
 			{
@@ -299,7 +299,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 			return stdLogFile;
 		}
 
-		new public void Close()
+		public override void Close()
 		{
 			lock(this)
 			{
@@ -352,7 +352,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 			{
 				Stream inputFile = new FileStream(filename,FileMode.Open);
 				TextReader reader = new StreamReader(inputFile);
-				byte[] textFile = System.Text.Encoding.ASCII.GetBytes(reader.ReadToEnd());
+				byte[] textFile = System.Text.Encoding.UTF8.GetBytes(reader.ReadToEnd());
 				inputFile.Close();
 				inputFile=null;
 				inputFile = new FileStream(filename,FileMode.Create);

@@ -111,6 +111,15 @@ namespace MELTAZA.Vienna.MelriRex.Common.Tests
 			Assert.True(first >= 0);
 			Assert.True(text.IndexOf("second line" + NL) > first);
 
+			using(LogFile log = StdLogFile.LogFile)
+			{
+				log.Log("third line");
+			}
+			StdLogFile.LogFile.Log("fourth line");
+			StdLogFile.LogFile.Close();
+			Assert.Contains("third line" + NL, File.ReadAllText(StdLogPath));
+			Assert.Contains("fourth line" + NL, File.ReadAllText(StdLogPath));
+
 			StdLogFile.LogFile.Delete();
 			Assert.False(File.Exists(StdLogPath));
 		}
@@ -118,16 +127,16 @@ namespace MELTAZA.Vienna.MelriRex.Common.Tests
 		[Fact]
 		public void CloseKeepsTheNewestFiveMegabytes()
 		{
-			string line = new string('x', 1000);
+			string line = new string('\u00e4', 500);
 			for(int i = 0; i < 5300; ++i)
 			{
 				StdLogFile.LogFile.Log(line);
 			}
-			StdLogFile.LogFile.Log("last line");
+			StdLogFile.LogFile.Log("last line \u00e4");
 			StdLogFile.LogFile.Close();
 
 			Assert.Equal(5242880, new FileInfo(StdLogPath).Length);
-			Assert.EndsWith(":  last line" + NL, File.ReadAllText(StdLogPath));
+			Assert.EndsWith(":  last line \u00e4" + NL, File.ReadAllText(StdLogPath));
 		}
 
 		[Fact]
