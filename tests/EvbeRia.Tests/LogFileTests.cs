@@ -117,8 +117,9 @@ namespace MELTAZA.Vienna.MelriRex.Common.Tests
 			}
 			StdLogFile.LogFile.Log("fourth line");
 			StdLogFile.LogFile.Close();
-			Assert.Contains("third line" + NL, File.ReadAllText(StdLogPath));
-			Assert.Contains("fourth line" + NL, File.ReadAllText(StdLogPath));
+			text = File.ReadAllText(StdLogPath);
+			Assert.Contains("third line" + NL, text);
+			Assert.Contains("fourth line" + NL, text);
 
 			StdLogFile.LogFile.Delete();
 			Assert.False(File.Exists(StdLogPath));
