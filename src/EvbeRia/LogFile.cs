@@ -232,7 +232,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 	public class StdLogFile : LogFile
 	{
 		private const string STD_FILE_NAME = "MelriRexLog.log";
-		private const int STD_LOG_FILE_SIZE_KB = 5242880;			// 5MByte
+		private const int STD_LOG_FILE_SIZE_BYTES = 5242880;			// 5MByte
 
 		private System.Windows.Forms.Timer flushTimer;
 
@@ -348,7 +348,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 
 			FileInfo fi = new FileInfo(filename);
 
-			if(fi.Length > STD_LOG_FILE_SIZE_KB)
+			if(fi.Length > STD_LOG_FILE_SIZE_BYTES)
 			{
 				Stream inputFile = new FileStream(filename,FileMode.Open);
 				TextReader reader = new StreamReader(inputFile);
@@ -356,7 +356,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 				inputFile.Close();
 				inputFile=null;
 				inputFile = new FileStream(filename,FileMode.Create);
-				inputFile.Write(textFile,textFile.Length - STD_LOG_FILE_SIZE_KB, STD_LOG_FILE_SIZE_KB);
+				inputFile.Write(textFile,textFile.Length - STD_LOG_FILE_SIZE_BYTES, STD_LOG_FILE_SIZE_BYTES);
 				inputFile.Close();
 			}
 		}
