@@ -29,7 +29,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 					{
 						DateTime now = DateTime.Now;
 						filename = GetLogFilePath() +
-							"\\MelriRexLog_" +
+							"\\" + FILE_NAME +
 							string.Format("{0:d2}_{1:d2}_{2:d2}",now.Hour,now.Minute,now.Second) +
 							"_" +
 							source +
@@ -248,7 +248,7 @@ namespace MELTAZA.Vienna.MelriRex.Common
 				{
 					// Set standard logging location
 					filename = GetLogFilePath() +
-						"\\MelriRexLog.log";				
+						"\\" + STD_FILE_NAME;				
 					stream = new FileStream(filename,FileMode.Append);		
 					writer = new StreamWriter(stream);
 
